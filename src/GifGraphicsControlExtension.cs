@@ -1,0 +1,17 @@
+namespace Calrora
+{
+    /// <summary>
+    /// This holds per-frame GIF control data. GIF stores the delay time in hundredths of a second.
+    /// </summary>
+    internal struct GifGraphicsControlExtension
+    {
+        public byte extensionIntroducer;
+        public byte graphicsControlLabel;
+        public byte blockSize;
+        public ushort disposalMethod;
+        public bool doesTransparentColorFlagExist;
+        public ushort delayTime;
+        public byte transparentColorIndex;
+        public byte blockTerminator;
+    }
+}
