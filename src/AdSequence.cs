@@ -11,7 +11,7 @@ namespace Calrora
         /// <summary>
         /// The array is stored as passed, not copied, so later changes to it show through AdIds.
         /// </summary>
-        public AdSequence(string adUnitId, string[] adIds)
+        public AdSequence(string adUnitId, string[] adIds = null)
         {
             AdUnitId = adUnitId;
             AdIds = adIds;

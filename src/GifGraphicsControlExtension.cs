@@ -13,5 +13,16 @@ namespace Calrora
         public ushort delayTime;
         public byte transparentColorIndex;
         public byte blockTerminator;
+
+        /// <summary>
+        /// The values 0 to 3 that GifDataFormatterUtility reads from the packed field.
+        /// </summary>
+        public enum DisposalMethod : ushort
+        {
+            NotDispose,
+            NotDisposeDupe,
+            RestoreToBg,
+            RestorePrev
+        }
     }
 }

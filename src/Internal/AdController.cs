@@ -162,7 +162,7 @@ namespace Calrora.Internal
 
             // A rewarded ad needs the unmute prompt element. Without it the cycle fails before
             // anything plays.
-            if (nextAd.AdFormat == AdFormat.Rewarded && unmutePromptElementProvided == false)
+            if (nextAd.AdFormat == AudioTypeSelected.Rewarded && unmutePromptElementProvided == false)
             {
                 AMDebug.LogError("Can not play a rewarded ad without an unmute prompt element.");
                 CompleteAdCyclePlayback(InternalAdPlaybackStatus.PlaybackFailed);

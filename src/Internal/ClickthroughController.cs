@@ -49,6 +49,11 @@ namespace Calrora.Internal
 
         IEnumerator DoPerformClickthrough()
         {
+            // The rest runs in the next frame, once clickthroughCoroutine holds this coroutine, and
+            // it has no later yield, so the clickthrough is over on every way out from here.
+            yield return null;
+            clickthroughCoroutine = null;
+
             if (playbackController.AudioAd is null)
             {
                 AMDebug.LogWarning("Can't perform clickthrough, audio ad is null.");
@@ -82,10 +87,6 @@ namespace Calrora.Internal
                 AMDebug.Log($"Clickthrough request failed: Clickthrough URL is invalid.");
                 throw new ClickthroughInvalidURLException($"Clickthrough request failed: Clickthrough URL '{clickthroughUrl}' is invalid.");
             }
-
-            // Cleared only after the URL was handed to the OS plugin.
-            clickthroughCoroutine = null;
-            yield break;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Calrora.Internal
         /// Loads a number of audio files and companion media, up to the specified index.
         /// </summary>
         /// <param name="adCreationUtility"></param>
-        Task<IInternalAudioAd> Load(IAdCreationUtility adCreationUtility, int index, bool cached);
+        Task<IInternalAudioAd> Load(IAdCreationUtility adCreationUtility, int index, bool cached = false);
 
         /// <summary>
         /// Get the ad at the given index.

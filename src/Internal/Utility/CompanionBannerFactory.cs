@@ -15,8 +15,8 @@ namespace Calrora.Internal.Utility
         {
             CompanionBanner companionBanner = null;
 
-            // Any size other than MediumRectangle_300x250 uses the leaderboard default.
-            var loadPath = bannerSize == BannerSize.MediumRectangle_300x250
+            // Any size other than MediumRectangle uses the leaderboard default.
+            var loadPath = bannerSize == BannerSize.MediumRectangle
                 ? DefaultMediumRectangleBannerPath
                 : DefaultMobileLeaderboardBannerPath;
             

@@ -14,7 +14,7 @@ namespace Calrora.Internal.Utility
         private readonly IOsPlugin          osPlugin;
         private readonly bool?              gameIsTargetedAtUnder13s;
 
-        internal RegulatoryService(IPlayerPrefsUtility playerPrefsUtility, IOsPlugin osPlugin, bool? gameIsTargetedAtUnder13s)
+        internal RegulatoryService(IPlayerPrefsUtility playerPrefsUtility, IOsPlugin osPlugin, bool? gameIsTargetedAtUnder13s = null)
         {
             this.playerPrefsUtility         = playerPrefsUtility ?? throw new ArgumentNullException("playerPrefsUtility reference is null.");
             this.osPlugin                   = osPlugin ?? throw new ArgumentNullException("osPlugin reference is null.");

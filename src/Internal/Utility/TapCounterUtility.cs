@@ -1,4 +1,5 @@
 using Calrora.Internal.Interfaces;
+using UnityEngine;
 
 namespace Calrora.Internal.Utility
 {
@@ -18,10 +19,23 @@ namespace Calrora.Internal.Utility
         public int TapsSinceLastReset { get => tapsCountSinceLastReset; }
 
         /// <summary>
-        /// Does nothing each frame.
+        /// Counts the presses the engine reports this frame: each touch that began, or else a
+        /// mouse press, since a touch also reads as the mouse button.
         /// </summary>
         public void OnUpdate()
         {
+            if (Input.touchCount == 0 && Input.GetMouseButtonDown(0))
+            {
+                RegisterTap();
+            }
+
+            for (var i = 0; i < Input.touchCount; i++)
+            {
+                if (Input.GetTouch(i).phase == TouchPhase.Began)
+                {
+                    RegisterTap();
+                }
+            }
         }
 
         /// <summary>

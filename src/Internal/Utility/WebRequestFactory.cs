@@ -7,15 +7,16 @@ namespace Calrora.Internal.Utility
 {
     /// <summary>
     /// Each call builds a new request object. All of them share the session repository passed to
-    /// the constructor.
+    /// the constructor, or the one Init made when null was passed.
     /// </summary>
     public class WebRequestFactory : IWebRequestFactory
     {
-        private readonly ISessionRepository sessionRepository;
+        private readonly ISessionRepository? givenSessionRepository;
+        private ISessionRepository sessionRepository => givenSessionRepository ?? CalroraPluginController.SessionRepository;
 
-        public WebRequestFactory(ISessionRepository sessionRepository)
+        public WebRequestFactory(ISessionRepository? sessionRepository)
         {
-            this.sessionRepository = sessionRepository;
+            givenSessionRepository = sessionRepository;
         }
 
         public IAdWebRequest CreateAdWebRequest(AdRequestDto adRequestDto, string apiKey) => new AdWebRequest(sessionRepository, adRequestDto, apiKey);

@@ -1,0 +1,9 @@
+namespace Calrora.Internal.Dtos
+{
+    /// <summary>
+    /// One open-measurement verification script of an ad, read by the native side.
+    /// </summary>
+    public interface IVerificationNode
+    {
+    }
+}

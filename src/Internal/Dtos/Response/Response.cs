@@ -1,0 +1,3 @@
+namespace Calrora.Internal.Dtos.Response
+{
+}

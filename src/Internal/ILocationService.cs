@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Calrora.Internal
+{
+    public interface ILocationService
+    {
+        bool IsEnabledByUser { get; }
+        GeoStatus Status { get; }
+        LocationInfo LastData { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calrora.Internal
+{
+    public interface IMediationAdapterController
+    {
+        void OnUpdate();
+        void OnDestroy();
+    }
+}

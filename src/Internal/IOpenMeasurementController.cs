@@ -1,0 +1,7 @@
+namespace Calrora.Internal
+{
+    public interface IOpenMeasurementController
+    {
+        void OnDestroy();
+    }
+}

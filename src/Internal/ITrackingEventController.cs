@@ -1,0 +1,10 @@
+using System;
+
+namespace Calrora.Internal
+{
+    public interface ITrackingEventController
+    {
+        event Action<TrackingEvent> OnTrackingEventFired;
+        void OnDestroy();
+    }
+}

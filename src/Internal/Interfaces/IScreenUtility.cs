@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Calrora.Internal.Interfaces
+{
+    public interface IScreenUtility
+    {
+        ScreenOrientation Orientation { get; }
+    }
+}

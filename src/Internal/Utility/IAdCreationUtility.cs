@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using Calrora.Internal.Dtos;
+
+namespace Calrora.Internal.Utility
+{
+    public interface IAdCreationUtility
+    {
+        Task<IInternalAudioAd> GetInternalAudioAd(AdUnitDto adUnitDo, AdDto adDto, bool cached);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Calrora.Internal.Utility
+{
+    public interface IDeviceIdUtility
+    {
+        string GetDeviceId();
+    }
+}

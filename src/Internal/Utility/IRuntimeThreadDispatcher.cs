@@ -1,0 +1,11 @@
+using System;
+
+namespace Calrora.Internal.Utility
+{
+    public interface IRuntimeThreadDispatcher
+    {
+        void OnUpdate();
+        void ExecuteOnMainThread(Action task);
+        void ExecuteOnNewThread(Action task);
+    }
+}
