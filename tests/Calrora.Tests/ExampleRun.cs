@@ -46,17 +46,7 @@ namespace Calrora.Tests
             process.BeginErrorReadLine();
         }
 
-        private static string ExampleDll
-        {
-            get
-            {
-                // bin/<configuration>/net10.0 of this project; the example is built beside it.
-                var binFolder = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
-                var configuration = binFolder.Parent.Name;
-                var root = binFolder.Parent.Parent.Parent.Parent.Parent.FullName;
-                return Path.Combine(root, "example", "bin", configuration, binFolder.Name, "Example.dll");
-            }
-        }
+        private static string ExampleDll => Path.Combine(AppContext.BaseDirectory, "Example.dll");
 
         public string[] Output
         {

@@ -27,6 +27,7 @@ namespace Calrora.Tests
             Assert.Contains("\"amid\":\"0-1-1\"", request);
             foreach (var trackingEvent in new[] { "impression", "start", "first_quartile", "midpoint", "third_quartile", "complete" })
             {
+                run.WaitForServer("/" + trackingEvent + " ");
                 Assert.Equal(1, run.CountServer("/" + trackingEvent + " "));
             }
         }
