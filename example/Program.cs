@@ -11,6 +11,7 @@ using Calrora;
 using Calrora.Internal.UI;
 using MediationSdk;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 internal static class Program
@@ -47,9 +48,22 @@ internal static class Program
             commands.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        var scene = SceneManager.GetActiveScene().name;
         while (!commands.IsCompleted)
         {
             EngineHost.RunFrame();
+            if (SceneManager.GetActiveScene().name != scene)
+            {
+                // Each example scene holds the plug-in's prefab, so a loaded scene is built anew.
+                scene = SceneManager.GetActiveScene().name;
+                var plugin = CalroraPlugin.Instance;
+                BuildScene();
+                if (CalroraPlugin.Instance != plugin)
+                {
+                    PrintCallbacks(CalroraPlugin.Instance);
+                }
+            }
+
             if (commands.TryTake(out var line, 16) && !Run(line.Trim()))
             {
                 break;
@@ -147,6 +161,10 @@ internal static class Program
                 else if (Arg(1) == "UseLocation")
                 {
                     CalroraSettings.Instance.UseLocation = on;
+                }
+                else if (Arg(1) == "LoggingMode" && Enum.TryParse(Arg(2), out LoggingMode mode))
+                {
+                    CalroraSettings.Instance.LoggingMode = mode;
                 }
                 else
                 {

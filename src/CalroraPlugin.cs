@@ -933,11 +933,11 @@ namespace Calrora
         
          /// <summary>
          /// Replays the ad unit from the last PlayAd call, using the current audio source and no
-         /// Moment.
+         /// Moment. Before any PlayAd there is no unit, and no request is created.
          /// </summary>
          private bool MediationAdapterAdRequestAndPlay()
          {
-             return CalroraPluginController.PlayAd(cachedAdUnitId, audioSource);
+             return cachedAdUnitId != null && CalroraPluginController.PlayAd(cachedAdUnitId, audioSource);
          }
          
         private void SetupDontDestroyOnLoad()

@@ -156,10 +156,9 @@ namespace Calrora.Internal
                 // clamped at 0.
                 osPlugin.OnAdCountdownUpdated(Math.Max(currentCountdownTime, 0), Math.Max(currentProgressbarValue, 0));
             }
-            else
-            {
-                banner.Countdown.UpdateCountdown(Math.Max(currentCountdownTime, 0), Math.Max(currentProgressbarValue, 0));
-            }
+            // The banner's own countdown runs for a web view too, since a failed web view falls
+            // back to the banner's texture.
+            banner.Countdown.UpdateCountdown(Math.Max(currentCountdownTime, 0), Math.Max(currentProgressbarValue, 0));
         }
 
         private IEnumerator UpdateProgressbar()

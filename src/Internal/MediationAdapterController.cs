@@ -19,7 +19,7 @@ namespace Calrora.Internal
 
         /// <summary>
         /// Seconds of unscaled time after the mediation request beyond which a still-playing ad is
-        /// skipped.
+        /// skipped, or stopped when it cannot be skipped.
         /// </summary>
         private const float MediationRefreshTimeWithTolerance = 32f;
         private bool recordEvents = false;
@@ -68,7 +68,10 @@ namespace Calrora.Internal
 
             if (playbackController.AdHasBegunPlaying && timeDiff > MediationRefreshTimeWithTolerance)
             {
-                playbackController.SkipAd();
+                if (playbackController.AudioAd.IsSkippable)
+                    playbackController.SkipAd();
+                else
+                    playbackController.StopAd();
             }
         }
 
@@ -135,6 +138,7 @@ namespace Calrora.Internal
             if (adController.AdRequestInProgress)
             {
                 AMDebug.LogWarning("Calrora ad request is already in progress.");
+                mediationAdapterSdk.RecordAdRequestResult(AdRequestResult.Failed);
                 return;
             }
 

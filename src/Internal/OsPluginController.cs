@@ -206,6 +206,7 @@ namespace Calrora.Internal
                     // Removing a reason that is not held is a no-op, so these calls can run on
                     // every update.
                     pauseController?.RemovePauseReason(AdPauseReason.PhoneVolumeLowered);
+                    volumeBelowPlayingAdThreshold = false;
                     pauseController?.RemovePauseReason(AdPauseReason.PhoneMuted);
                     return;
                 }

@@ -18,19 +18,18 @@ namespace Calrora.Tests
         private readonly List<string> output = new List<string>();
         public readonly AdServerHost Server;
         public readonly string Folder;
-
-        public ExampleRun(params string[] switches) : this(null, switches)
-        {
-        }
+        private readonly bool createdFolder;
 
         /// <summary>
-        /// Reuses the folder (and so the PlayerPrefs) of an earlier run when one is given.
+        /// Starts the example with its switches; an earlier run's folder (and so its PlayerPrefs)
+        /// may be reused, and a location fix handed to the engine stand-in.
         /// </summary>
-        public ExampleRun(string folder, params string[] switches)
+        public ExampleRun(string[] switches = null, string folder = null, string location = null)
         {
             Server = AdServerHost.Start(0);
+            createdFolder = folder == null;
             Folder = folder ?? Directory.CreateTempSubdirectory("calrora-").FullName;
-            var start = new ProcessStartInfo("dotnet", $"\"{ExampleDll}\" {string.Join(" ", switches)}")
+            var start = new ProcessStartInfo("dotnet", $"\"{ExampleDll}\" {string.Join(" ", switches ?? new string[0])}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -39,6 +38,7 @@ namespace Calrora.Tests
             };
             start.Environment["CALRORA_BACKEND_URL"] = Server.BaseUrl;
             start.Environment["UNITY_PLAYERPREFS"] = Path.Combine(Folder, "playerprefs.json");
+            if (location != null) start.Environment["UNITY_LOCATION"] = location;
             process = Process.Start(start);
             process.OutputDataReceived += (_, line) => Add(line.Data);
             process.ErrorDataReceived += (_, line) => Add(line.Data);
@@ -140,6 +140,7 @@ namespace Calrora.Tests
             }
             process.Dispose();
             Server.Dispose();
+            if (createdFolder) Directory.Delete(Folder, true);
         }
     }
 }
