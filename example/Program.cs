@@ -224,14 +224,26 @@ internal static class Program
             var text = gameObject.GetComponent<Text>();
             var rawImage = gameObject.GetComponent<RawImage>();
             var image = gameObject.GetComponent<Image>();
-            var shown = text != null ? $"text \"{text.text}\""
-                : rawImage != null ? $"texture {rawImage.texture?.width}x{rawImage.texture?.height}"
+            var shown = text != null ? $"text \"{text.text}\"{Colour(text.color)}"
+                : rawImage != null ? $"texture {rawImage.texture?.width}x{rawImage.texture?.height} pixels {Digest(rawImage.texture as Texture2D)}"
                 : gameObject.GetComponent<Button>() != null ? "button"
                 : image != null ? $"fill {image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture)}"
                 : "";
             Print($"[Show] {gameObject.name} {shown}".TrimEnd());
         }
     }
+
+    /// <summary>
+    /// A text's colour when it is not the default white.
+    /// </summary>
+    private static string Colour(Color colour) => colour.r == 1 && colour.g == 1 && colour.b == 1 ? ""
+        : FormattableString.Invariant($" colour {colour.r:0.##},{colour.g:0.##},{colour.b:0.##}");
+
+    /// <summary>
+    /// A short checksum of a texture's pixels, so that a change of picture shows.
+    /// </summary>
+    private static string Digest(Texture2D texture) => texture == null ? "none"
+        : texture.GetPixels32().Aggregate(17, (hash, pixel) => unchecked(hash * 31 + pixel.r + (pixel.g << 8) + (pixel.b << 16) + (pixel.a << 24))).ToString("x8");
 
     private static void Print(string line) => Console.WriteLine(line);
 

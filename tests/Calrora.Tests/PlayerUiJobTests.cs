@@ -65,7 +65,7 @@ namespace Calrora.Tests
             using var run = Start();
             Play(run, "skippable-rect");
             var shown = run.Ask("show");
-            Assert.Contains("[Show] RectBannerImage texture 300x250", shown);
+            Assert.Contains(shown, line => line.StartsWith("[Show] RectBannerImage texture 300x250 "));
             Assert.Contains(shown, line => line.StartsWith("[Show] RectCountdownText text \""));
             Assert.DoesNotContain(shown, line => line.StartsWith("[Show] Board"));
 
@@ -85,12 +85,18 @@ namespace Calrora.Tests
         }
 
         [Fact]
-        public void GifBannerIsDecodedAndShownAsTheAdsOwnBanner()
+        public void GifBannerIsDecodedAndItsFramesFollowEachOther()
         {
             using var run = Start();
             var id = Play(run, "gif-rect")[0];
             run.WaitForServer("GET /media/banner/300x250.gif");
-            Assert.Contains("[Show] RectBannerImage texture 300x250", run.Ask("show"));
+            // The backend's GIF has three frames of 0.5 s: the banner's pixels change between them.
+            var frames = Enumerable.Range(0, 6).Select(_ =>
+            {
+                run.Send("wait 0.2");
+                return run.Ask("show").Single(line => line.StartsWith("[Show] RectBannerImage texture 300x250 pixels "));
+            }).Distinct().ToArray();
+            Assert.True(frames.Length >= 2, string.Join("\n", frames));
             // A banner that failed to decode would be the placeholder, which sends no banner view.
             run.WaitForServer($"/events/{id}/banner_view");
             run.WaitFor("] Finished", seconds: 15);
@@ -101,20 +107,20 @@ namespace Calrora.Tests
         public void WithoutABannerThePlaceholderOfTheSlotShowsAndHtmlFallsBackToTheSlotTexture()
         {
             using var run = Start();
-            Assert.Contains("[Show] NoBannerText text \"NO\"", Press(run, "NoBannerButton"));
+            Assert.Contains(Press(run, "NoBannerButton"), line => line.StartsWith("[Show] NoBannerText text \"NO\""));
             var id = Play(run, "rewarded-board")[0];
-            Assert.Contains("[Show] BoardBannerImage texture 320x50", run.Ask("show"));
+            Assert.Contains(run.Ask("show"), line => line.StartsWith("[Show] BoardBannerImage texture 320x50 "));
             var pressed = Press(run, "BoardBannerButton");
             Assert.DoesNotContain(pressed, line => line.StartsWith("[OpenURL]") || line.Contains("OnAdClicked"));
             run.WaitFor("] Finished", seconds: 15);
             Assert.Equal(0, run.CountServer("GET /media/banner/"));
             Assert.Equal(0, run.CountServer($"/events/{id}/banner_view"));
 
-            Assert.Contains("[Show] NoBannerText text \"YES\"", Press(run, "NoBannerButton"));
+            Assert.Contains(Press(run, "NoBannerButton"), line => line.StartsWith("[Show] NoBannerText text \"YES\""));
             Play(run, "html-rect");
             run.Send("wait 0.5");
             var shown = run.Ask("show");
-            Assert.Contains("[Show] RectBannerImage texture 300x250", shown);
+            Assert.Contains(shown, line => line.StartsWith("[Show] RectBannerImage texture 300x250 "));
             Assert.Contains(shown, line => line.StartsWith("[Show] RectCountdownText text \"") && !line.EndsWith("\"\""));
             Assert.True(Fill(shown, "Rect") < 1);
         }
@@ -180,11 +186,11 @@ namespace Calrora.Tests
             run.Send("click TurnUpVolumeButton");
             run.WaitFor("rewarded-board [ad-");
             shown = run.Ask("show");
-            Assert.Contains("[Show] BoardBannerImage texture 320x50", shown);
+            Assert.Contains(shown, line => line.StartsWith("[Show] BoardBannerImage texture 320x50 "));
             Assert.DoesNotContain(shown, line => line.Contains("UnmutePrompt"));
             run.WaitFor("] Finished", seconds: 15);
 
-            Assert.Contains("[Show] SilentModeText text \"ON\"", Press(run, "SilentModeButton"));
+            Assert.Contains(Press(run, "SilentModeButton"), line => line.StartsWith("[Show] SilentModeText text \"ON\""));
             run.Send("play rewarded-board");
             run.WaitFor("silent mode is enabled");
             shown = run.Ask("show");
@@ -202,10 +208,10 @@ namespace Calrora.Tests
         public void FailBidButtonMakesTheNextRequestFailUntilPressedAgain()
         {
             using var run = Start();
-            Assert.Contains("[Show] AdBidText text \"FAIL\"", Press(run, "AdBidButton"));
+            Assert.Contains("[Show] AdBidText text \"FAIL\" colour 1,0,0", Press(run, "AdBidButton"));
             run.Send("play skippable-rect");
             run.WaitFor("OnAdFailed skippable-rect RequestFailed");
-            Assert.Contains("[Show] AdBidText text \"SUCCESS\"", Press(run, "AdBidButton"));
+            Assert.Contains("[Show] AdBidText text \"SUCCESS\" colour 0,1,0", Press(run, "AdBidButton"));
             Play(run, "skippable-rect");
         }
 
@@ -232,7 +238,7 @@ namespace Calrora.Tests
             Assert.Contains("[Show] ButtonExampleButton button", shown);
             Assert.DoesNotContain("[Show] FrogRunnerExampleButton button", shown);
             Play(run, "skippable-rect");
-            Assert.Single(run.Ask("show"), line => line == "[Show] RectBannerImage texture 300x250");
+            Assert.Single(run.Ask("show"), line => line.StartsWith("[Show] RectBannerImage texture 300x250 "));
         }
     }
 }
