@@ -82,6 +82,8 @@ namespace Calrora
         {
             this.width = width;
             this.height = height;
+            // A blank canvas, which a frame after one with no disposal method starts from.
+            pixels = new Color32[width * height];
         }
 
         /// <summary>
@@ -92,8 +94,7 @@ namespace Calrora
         /// <param name="col">The specific colour to set the pixel to.</param>
         internal void SetPixel(int x, int y, Color32 col)
         {
-            // Rows are stored one after another, e.g. width 100 and (3, 2) give index 203. pixels
-            // must be set before this is called, or it throws.
+            // Rows are stored one after another, e.g. width 100 and (3, 2) give index 203.
             pixels[y * width + x] = col;
         }
 

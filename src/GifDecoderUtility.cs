@@ -824,7 +824,7 @@ namespace Calrora
                     index++;
                 }
 
-                if (i != 0 && i % xNum == 0)
+                if ((i + 1) % xNum == 0)
                 {
                     rows++;
                 }
@@ -839,7 +839,7 @@ namespace Calrora
                     index++;
                 }
 
-                if (i != 0 && i % xNum == 0)
+                if ((i + 1) % xNum == 0)
                 {
                     rows++;
                 }
@@ -854,7 +854,7 @@ namespace Calrora
                     index++;
                 }
 
-                if (i != 0 && i % xNum == 0)
+                if ((i + 1) % xNum == 0)
                 {
                     rows++;
                 }
@@ -869,7 +869,7 @@ namespace Calrora
                     index++;
                 }
 
-                if (i != 0 && i % xNum == 0)
+                if ((i + 1) % xNum == 0)
                 {
                     rows++;
                 }

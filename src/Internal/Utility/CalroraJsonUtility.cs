@@ -244,12 +244,11 @@ namespace Calrora.Internal.Utility
                 case int _:
                 case long _:
                 case short _:
-                    return obj.ToString();
                 case float _:
                 case double _:
                 case decimal _:
                     // Invariant culture keeps '.' as the decimal point under any device locale, so
-                    // 1.5 never becomes 1,5.
+                    // 1.5 never becomes 1,5, and keeps '-' as the minus sign.
                     return ((IConvertible)obj).ToString(CultureInfo.InvariantCulture);
             }
 
