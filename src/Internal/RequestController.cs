@@ -271,7 +271,7 @@ namespace Calrora.Internal
 
             
             var adWebRequest = webRequestFactory.CreateAdWebRequest(new AdRequestDto(osPlugin,
-                isCoopaApplies ? null : locationService, developerUtility,
+                isCoopaApplies || !calroraSettings.UseLocation ? null : locationService, developerUtility,
                 GetDeviceIdUtility(), 
                 calroraSettings.ForceTestAds, 
                 calroraSettings.SendConsentStrings, 

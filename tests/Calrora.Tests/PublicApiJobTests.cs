@@ -184,6 +184,14 @@ namespace Calrora.Tests
 
             run.Send("set SendIdfvOrAndroidIdAsAFallback on", "play nofill");
             Assert.Matches("\"device\":{\"id\":\"[0-9A-F]{40}\"", run.WaitForServer("\"id\":\"nofill\"", 3));
+
+            // With location off again, the cache's refill after a played ad sends none either.
+            const string cacheRequest = "\"cached\":true,\"ad_unit\":{\"id\":\"cached-rect\"";
+            run.WaitForServer(cacheRequest);
+            run.Send("set UseLocation off", "wait 1", "play cached-rect");
+            run.WaitFor("cached-rect [ad-", seconds: 15);
+            var refill = run.WaitForServer(cacheRequest, run.CountServer(cacheRequest) + 1);
+            Assert.DoesNotContain("\"location\"", refill);
         }
 
         [Fact]
