@@ -199,6 +199,10 @@ namespace Calrora
 
         private void OnDestroy()
         {
+            // A copy removed in Awake leaves the flags to the panel that stays.
+            if (instance != this)
+                return;
+
             // Reset so simulated failures do not outlive the panel.
             RequestController.FailAdBid = false;
             RequestController.FailToLoadBanner = false;

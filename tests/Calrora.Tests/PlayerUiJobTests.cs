@@ -209,6 +209,9 @@ namespace Calrora.Tests
         {
             using var run = Start();
             Assert.Contains("[Show] AdBidText text \"FAIL\" colour 1,0,0", Press(run, "AdBidButton"));
+            // A loaded scene's copy of the kept panel is removed without resetting the flag.
+            run.Send("click SwitchSceneShowButton", "click FrogRunnerExampleButton");
+            run.WaitFor("destroying the newer instance");
             run.Send("play skippable-rect");
             run.WaitFor("OnAdFailed skippable-rect RequestFailed");
             Assert.Contains("[Show] AdBidText text \"SUCCESS\" colour 0,1,0", Press(run, "AdBidButton"));
