@@ -190,7 +190,7 @@ namespace Calrora
             bannerText.color = RequestController.FailToLoadBanner ? disabledColour : enabledColour;
         }
 
-        private bool GetEditorSilentMode()
+        internal static bool GetEditorSilentMode()
         {
             // A missing key reads as OFF, and any stored value other than 1 also counts as OFF.
             return PlayerPrefs.HasKey(PlayerPrefEditorSilentModeDebuggingKey) &&

@@ -35,9 +35,7 @@ namespace Calrora.Internal
 
         public float GetCachedAudioVolume() => AudioListener.volume;
 
-        public bool SilentModeIsActivated() =>
-            PlayerPrefs.HasKey(CalroraDebugPanel.PlayerPrefEditorSilentModeDebuggingKey) &&
-            PlayerPrefs.GetInt(CalroraDebugPanel.PlayerPrefEditorSilentModeDebuggingKey) == 1;
+        public bool SilentModeIsActivated() => CalroraDebugPanel.GetEditorSilentMode();
 
         public bool HeadphonesAreConnected() => false;
 
