@@ -131,6 +131,12 @@ namespace Calrora
             // disabledColour marks a simulated abnormal state, so silent mode ON shows in that
             // colour.
             silentModeText.color = enabled ? disabledColour : enabledColour;
+            // A stored ON is applied as a press applies it.
+            if (enabled)
+            {
+                AudioListener.pause = true;
+                OsPlugin?.OnSilentModeChanged?.Invoke();
+            }
         }
 
         private void OnVolumeChanged(float value)

@@ -433,12 +433,18 @@ namespace Calrora
 
         /// <summary>
         /// The controller tears itself down here. A destroyed duplicate never created a controller,
-        /// so nothing runs for it.
+        /// so nothing runs for it, and the instance it found stays.
         /// </summary>
         private void OnDestroy()
         {
             try
             {
+                Internal.CalroraPluginController.OnInitCompletedSuccesfully -= CompletePluginSetup;
+                if (pluginInstance == this)
+                {
+                    pluginInstance = null;
+                }
+
                 calroraPluginController?.OnDestroy();
             }
             catch (System.Exception e)

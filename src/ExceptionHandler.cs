@@ -13,11 +13,11 @@ namespace Calrora
     public class ExceptionHandler : IExceptionHandler
     {
         /// <summary>
-        /// Write-only for callers. Each report copies the values current when the exception is
-        /// recorded.
+        /// Each report copies the values current when the exception is recorded. The ad request
+        /// id can be read, so a pre-fetch can put back the id of a real-time request.
         /// </summary>
         public string CurrentAdId { private get; set; }
-        public string CurrentAdRequestId { private get; set; }
+        public string CurrentAdRequestId { get; set; }
 
         /// <summary>
         /// Static, so all handler instances share it. It is never cleared, so each exception type

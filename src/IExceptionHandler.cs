@@ -22,6 +22,6 @@ namespace Calrora
         /// <summary>
         /// Value indicating ad request's ID between start and complete tracking events. It's strongly recommended to set this property for error tracking.
         /// </summary>
-        string CurrentAdRequestId { set; }
+        string CurrentAdRequestId { get; set; }
     }
 }

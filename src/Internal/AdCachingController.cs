@@ -70,7 +70,10 @@ namespace Calrora.Internal
         {
             try
             {
+                // A later session attaches the handlers again only after detaching them.
+                this.adController.OnAdCycleCompleted -= OnAdCycleCompleted;
                 this.adController.OnAdCycleCompleted += OnAdCycleCompleted;
+                this.adController.OnAdCycleStarted -= OnAdCycleStarted;
                 this.adController.OnAdCycleStarted += OnAdCycleStarted;
                 var adUnitsWithCachedEnabled = this.sessionRepository.GetAdUnitIdsWithCachedEnabled();
                 this.adStorageService.SetCachedAdUnits(adUnitsWithCachedEnabled);
@@ -88,9 +91,14 @@ namespace Calrora.Internal
 
         private void InitiateCaching()
         {
-            // Cleared before requests start so that CompleteOperation can tell when the last one
-            // in this round has finished.
-            this.pendingCacheOperations = 0;
+            // One round at a time: a round still in flight is left to finish, so CompleteOperation
+            // can tell when its last request has finished, and the slots it is filling are not
+            // asked for twice.
+            if (this.pendingCacheOperations > 0)
+            {
+                return;
+            }
+
             this.adStorageService.CachedAdSequences.Keys.ToList().ForEach(CacheAdUnitIfEligible);
             // No request was started, so no CompleteOperation call will close this round; it is
             // closed here instead.
@@ -366,6 +374,8 @@ namespace Calrora.Internal
             cachingTimer = null;
 
             this.adController.OnAdCycleCompleted -= OnAdCycleCompleted;
+            this.adController.OnAdCycleStarted -= OnAdCycleStarted;
+            this.requestController.OnAdRequestCompleted -= OnAdRequestCompleted;
             SessionController.OnSessionRequestCompleted -= PrepareCachingEnvironment;
 
             if (frequencyCapHandler != null)

@@ -97,6 +97,8 @@ namespace Calrora.Internal
             }
 
             timePaused = 0;
+            // A pause in effect now counts from the re-base.
+            pauseStartTime = Time.time;
             this.banner = banner;
             this.mediaType = mediaType;
             this.progressBarDuration = progressBarDuration;

@@ -13,12 +13,14 @@ namespace Calrora.Internal
         private readonly Callbacks callbacks;
         private readonly IPlaybackController playbackController;
         private readonly IAdController adController;
+        private readonly IClickthroughController clickthroughController;
 
         internal CallbackController(IPlaybackController playbackController, Callbacks callbacks, IAdController adController, IClickthroughController clickthroughController)
         {
             this.callbacks = callbacks;
             this.playbackController = playbackController;
             this.adController = adController;
+            this.clickthroughController = clickthroughController;
             clickthroughController.OnClickthroughPerformed += FireAdClickthroughPerformed;
             adController.OnAdCycleStarted += FireAdPlaybackStartedCallback;
             adController.OnAdCycleCompleted += FireAdPlaybackCompletedCallback;
@@ -139,6 +141,10 @@ namespace Calrora.Internal
 
             if (playbackController != null) {
                 playbackController.OnAdPlaybackStarted -= FireAdPaidCallback;
+            }
+
+            if (clickthroughController != null) {
+                clickthroughController.OnClickthroughPerformed -= FireAdClickthroughPerformed;
             }
         }
     }

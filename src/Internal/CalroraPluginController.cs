@@ -59,6 +59,11 @@ namespace Calrora.Internal
                 callback?.Invoke(true);
                 return;
             }
+            if (calroraSettings == null)
+            {
+                throw new Exception("Failed to get Calrora Settings asset.");
+            }
+
             // A missing API key is reported through the callback as false. Missing plugins or a
             // missing location service throw instead.
             if (string.IsNullOrEmpty(calroraSettings.ApiKey))
@@ -76,11 +81,6 @@ namespace Calrora.Internal
             if (locationService == null)
             {
                 throw new Exception("locationService is null.");
-            }
-
-            if (calroraSettings == null)
-            {
-                throw new Exception("Failed to get Calrora Settings asset.");
             }
 
             CalroraPluginController.osPlugin = osPlugin;

@@ -154,9 +154,10 @@ namespace Calrora.Internal
                 CurrentGifPlaybackState = GifPlaybackState.Failed;
                 yield break;
             }
-            // A second call during a decode is dropped and leaves the state unchanged; the first
-            // decode keeps running.
-            if (CurrentGifPlaybackState == GifPlaybackState.Loading)
+            // A second call during a decode, before or after its first frame, is dropped and
+            // leaves the state unchanged; the first decode keeps running.
+            if (CurrentGifPlaybackState == GifPlaybackState.Loading ||
+                CurrentGifPlaybackState == GifPlaybackState.InitialFrameDecoded)
             {
                 AMDebug.LogDebug("GIF Playback Failed: Already loading.");
                 yield break;

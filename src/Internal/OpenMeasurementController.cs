@@ -126,7 +126,7 @@ namespace Calrora.Internal
 
         private void OnWebViewAdFinishLoaded()
         {
-            if (!(audioAd.VerificationType == VerificationType.HTML_DISPLAY)) return;
+            if (!sdkStarted || !(audioAd?.VerificationType == VerificationType.HTML_DISPLAY)) return;
             StartMeasurement();
         }
 
@@ -181,9 +181,10 @@ namespace Calrora.Internal
         private void OnAdInCycleCompleted(InternalAdPlaybackStatus adPlaybackStatus)
         {
             // Stop before clearing audioAd, because StopMeasurement returns early once audioAd is
-            // null.
+            // null. Events still deferred belong to this ad, so none is replayed for the next.
             StopMeasurement();
             audioAd = null;
+            openMeasurementQueue?.Clear();
         }
 
         private void StopMeasurement()

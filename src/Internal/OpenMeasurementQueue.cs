@@ -17,6 +17,11 @@ namespace Calrora.Internal
             taskQueue.Enqueue(task);
         }
 
+        public void Clear()
+        {
+            taskQueue.Clear();
+        }
+
         public void ExecuteAll()
         {
             if (!isProcessing)
@@ -33,19 +38,22 @@ namespace Calrora.Internal
             isProcessing = true;
 
             var task = taskQueue.Dequeue();
+            var finished = false;
 
             try
             {
                 // A task that completes synchronously starts the next one inside this call.
                 task.Invoke(() =>
                 {
+                    finished = true;
                     isProcessing = false;
                     ProcessNextTaskIfNeeded();
                 });
             }
             catch (Exception)
             {
-                // A task that throws is skipped, and the queue moves on.
+                // A task that throws before it finished is skipped, and the queue moves on.
+                if (finished) return;
                 isProcessing = false;
                 ProcessNextTaskIfNeeded();
             }

@@ -71,7 +71,7 @@ namespace Calrora.Internal
             this.osPlugin.OnVolumeChanged += UpdateDeviceVolumeConditionsOnMainThread;
             this.osPlugin.OnSilentModeChanged += SilentModeChangedOnMainThread;
             this.osPlugin.OnAudioInterruptionBegan += HandleAudioSessionInterruptionOnMainThread;
-            this.osPlugin.OnHeadphonesStateChanged += HandleHeadphonesStateChanged;
+            this.osPlugin.OnHeadphonesStateChanged += HandleHeadphonesStateChangedOnMainThread;
             this.osPlugin.OnWebViewImpressionRecorded += HandleWebViewImpressionRecordedOnMainThread;
             this.osPlugin.OnWebViewClickthroughPerformed += HandleWebViewClickthrough;
             this.osPlugin.OnWebViewReportAdPressed += HandleWebViewReportAdButton;
@@ -377,8 +377,14 @@ namespace Calrora.Internal
         {
             try
             {
-                // An ad already playing is stopped, one loaded but not yet begun is cancelled, and
-                // with no ad this does nothing.
+                // Ignored while the app is in the background. Otherwise an ad already playing is
+                // stopped, one loaded but not yet begun is cancelled, and with no ad this does
+                // nothing.
+                if (isApplicationInBackground)
+                {
+                    return;
+                }
+
                 if (playbackController.AdHasBegunPlaying)
                 {
                     AMDebug.Log("Stopping ad due to audio interruption.");
@@ -434,7 +440,7 @@ namespace Calrora.Internal
             osPlugin.OnVolumeChanged -= UpdateDeviceVolumeConditionsOnMainThread;
             osPlugin.OnSilentModeChanged -= SilentModeChangedOnMainThread;
             osPlugin.OnAudioInterruptionBegan -= HandleAudioSessionInterruptionOnMainThread;
-            osPlugin.OnHeadphonesStateChanged -= HandleHeadphonesStateChanged;
+            osPlugin.OnHeadphonesStateChanged -= HandleHeadphonesStateChangedOnMainThread;
             osPlugin.OnWebViewImpressionRecorded -= HandleWebViewImpressionRecordedOnMainThread;
             osPlugin.OnWebViewClickthroughPerformed -= HandleWebViewClickthrough;
             osPlugin.OnWebViewReportAdPressed -= HandleWebViewReportAdButton;
@@ -460,6 +466,11 @@ namespace Calrora.Internal
         private void HandleAudioSessionInterruptionOnMainThread()
         {
             runtimeThreadDispatcher.ExecuteOnMainThread(HandleAudioSessionInterruption);
+        }
+
+        private void HandleHeadphonesStateChangedOnMainThread()
+        {
+            runtimeThreadDispatcher.ExecuteOnMainThread(HandleHeadphonesStateChanged);
         }
     }
 }

@@ -206,7 +206,7 @@ namespace Calrora.Internal
                         OnOneSecondRemainingInAd?.Invoke();
                     }
                     ShowSkipOrMuteButtonIfRequirementsMet(audioAd, elapsedPlaybackCached);
-                    FirePercentageCompleteCallbacksIfReachedPercentageCompleted(elapsedPlaybackCached);
+                    FirePercentageCompleteCallbacksIfReachedPercentageCompleted(elapsedPlaybackCached - chimeLength);
                 }
 
                 yield return null;
@@ -216,8 +216,9 @@ namespace Calrora.Internal
         }
 
         /// <summary>
-        /// The warnings do not stop the flag being set. PlayAd only reads it while waiting for
-        /// pause reasons to clear, before playback begins.
+        /// The no-ad warning does not stop the flag being set; an ad already playing is not
+        /// canceled. PlayAd only reads the flag while waiting for pause reasons to clear, before
+        /// playback begins.
         /// </summary>
         public void CancelAd()
         {
@@ -229,6 +230,7 @@ namespace Calrora.Internal
             if (AdHasBegunPlaying)
             {
                 AMDebug.LogWarning("Can't cancel ad, the ad is already playing.");
+                return;
             }
 
             adCanceled = true;
@@ -381,10 +383,11 @@ namespace Calrora.Internal
 
         private void FirePercentageCompleteCallbacksIfReachedPercentageCompleted(float elapsedPlayback)
         {
-            // Progress is a fraction of Duration. For example, 15 s elapsed on a 30 s ad gives
-            // 0.5.
+            // Progress is a fraction of Duration, with the chime's time left out. For example,
+            // 15 s elapsed on a 30 s ad gives 0.5. A callback may register or unregister others,
+            // so a copy of the list is walked.
             var percentageCompleted = elapsedPlayback / AudioAd.Duration;
-            foreach (var callback in adProgressCallbacks)
+            foreach (var callback in adProgressCallbacks.ToArray())
             {
                 callback.FireIfReachedPercentageCompleted(percentageCompleted);
             }

@@ -340,6 +340,7 @@ namespace Calrora.Internal
             }
 
             adWebRequest.Dispose();
+            var realtimeAdRequestId = exceptionHandler.CurrentAdRequestId;
             exceptionHandler.CurrentAdRequestId = adResponseDto.id;
 
             // This real-time event also fires from the precache path, guarded by the same one-shot
@@ -353,9 +354,10 @@ namespace Calrora.Internal
             var sequence = new InternalAdSequence(adResponseDto);
 
             completionCallback?.Invoke(sequence, AdRequestResult.Finished);
-            // Clearing the id after the callback keeps exceptions recorded later from being tagged
-            // with this response. The real-time path leaves its id set.
-            exceptionHandler.CurrentAdRequestId = null;
+            // Restoring the id after the callback keeps exceptions recorded later from being
+            // tagged with this response. The real-time path leaves its id set, and a real-time
+            // request in flight keeps it for its own reports.
+            exceptionHandler.CurrentAdRequestId = realtimeAdRequestId;
         }
 
         /// <summary>
@@ -645,7 +647,6 @@ namespace Calrora.Internal
             long responseCode = audioClipWebRequest.GetRequestResponseCode();
             string errorString = audioClipWebRequest.GetRequestErrorString();
             string url = audioClipWebRequest.Url;
-            audioClipWebRequest.Dispose();
             switch (adRequestResult)
             {
                 case RequestResult.Timeout:
@@ -661,6 +662,8 @@ namespace Calrora.Internal
                     exceptionHandler.RecordException(new AudioClipFailedDownloadException($"Ad request failed: Failed to download audio from {url}. Response code: {responseCode} Error: {errorString}"));
                     break;
             }
+
+            audioClipWebRequest.Dispose();
         }
 
         /// <summary>

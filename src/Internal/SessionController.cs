@@ -117,16 +117,18 @@ namespace Calrora.Internal
             ISessionRepository sessionRepository, ICoroutineUtility coroutineUtility, IScreenUtility screenUtility, IPlayerPrefsUtility playerPrefsUtility)
         {
             // Checked before the in-progress flag is set, so this early exit leaves no flag to
-            // clear.
+            // clear, only the host object to destroy.
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
                 AMDebug.LogDebug("Session request failed: the internet is not reachable.");
+                Destroy(gameObject);
                 yield break;
             }
 
             if (isSessionRequestInProgress)
             {
                 AMDebug.LogWarning("Can't request a session, one is already being requested.");
+                Destroy(gameObject);
                 yield break;
             }
             

@@ -46,11 +46,12 @@ namespace Calrora.Internal
                 throw new SessionConfigurationInvalidException("Configuration is null.");
             }
 
-            sessionConfiguration = new SessionConfiguration();
-            sessionConfiguration.UpdateConfigurationValues(sessionConfigurationDto);
+            var newSessionConfiguration = new SessionConfiguration();
+            newSessionConfiguration.UpdateConfigurationValues(sessionConfigurationDto);
 
-            // Reached only if applying the values did not throw. A failed update writes nothing to
-            // player prefs.
+            // Reached only if applying the values did not throw. A failed update keeps the previous
+            // configuration and writes nothing to player prefs.
+            sessionConfiguration = newSessionConfiguration;
             playerPrefsUtility.WriteSessionConfiguration(sessionConfiguration);
         }
 

@@ -17,8 +17,10 @@ namespace Calrora.Internal
         private const string AudioIdNotAvailable = "AD_ID_NOT_AVAILABLE";
         private readonly MonoBehaviour coroutineExecutor;
         private readonly IWebRequestFactory webRequestFactory;
+        private readonly IRequestController requestController;
         private readonly IPlaybackController playbackController;
         private readonly IAdController adController;
+        private readonly IUIController uiController;
         private readonly IClickthroughController clickthroughController;
         private readonly ICalroraSettings calroraSettings;
         private readonly IExceptionHandler exceptionHandler;
@@ -50,7 +52,9 @@ namespace Calrora.Internal
         {
             this.coroutineExecutor = coroutineExecutor;
             this.webRequestFactory = webRequestFactory;
+            this.requestController = requestController;
             this.playbackController = playbackController;
+            this.uiController = uiController;
             this.clickthroughController = clickthroughController;
             this.calroraSettings = calroraSettings;
             this.exceptionHandler = exceptionHandler;
@@ -60,10 +64,7 @@ namespace Calrora.Internal
             this.adCachingController = adCachingController;
             // Resetting at request start lets the new ad send its once-per-ad events again, even
             // if the previous ad never reported completion.
-            requestController.OnAdRequestStarted += () =>
-            {
-                ResetTrackingEvent();
-            };
+            requestController.OnAdRequestStarted += ResetTrackingEvent;
             // Both events run in one callback, so Impression is always queued before Start.
             playbackController.RegisterPlaybackCallback(() =>
             {
@@ -391,13 +392,14 @@ namespace Calrora.Internal
                     return adController.CurrentAudioAd.TrackingEvents.Stop;
                 case TrackingEvent.Clicked:
                     // Clicked and BannerView use the companion banner's own tracking URLs, not the
-                    // audio ad's. They are empty when the ad has no companion banner.
+                    // audio ad's. They are empty when the ad has no companion banner or its banner
+                    // has none.
                     return adController.CurrentAudioAd.CompanionBanner != null
-                        ? adController.CurrentAudioAd.CompanionBanner.AdCompanionBannerDto?.tracking_events?.click
+                        ? adController.CurrentAudioAd.CompanionBanner.AdCompanionBannerDto?.tracking_events?.click ?? new string[] { }
                         : new string[] { };
                 case TrackingEvent.BannerView:
                     return adController.CurrentAudioAd.CompanionBanner != null
-                        ? adController.CurrentAudioAd.CompanionBanner.AdCompanionBannerDto?.tracking_events?.impression
+                        ? adController.CurrentAudioAd.CompanionBanner.AdCompanionBannerDto?.tracking_events?.impression ?? new string[] { }
                         : new string[] { };
                 case TrackingEvent.Acknowledged:
                     return adController.CurrentAudioAd.TrackingEvents.Acknowledged;
@@ -423,6 +425,18 @@ namespace Calrora.Internal
                 playbackController.OnAdResumed -= this.OnAdResumedAction;
                 adController.OnAdInCycleCompleted -= OnAdInCycleCompleted;
                 playbackController.OnAdPaused -= FireAdPausedTrackingEvent;
+                playbackController.OnAdMuted -= FireAdMutedTrackingEvent;
+                playbackController.OnAdUnmuted -= FireAdUnmutedTrackingEvent;
+            }
+
+            if (requestController != null)
+            {
+                requestController.OnAdRequestStarted -= ResetTrackingEvent;
+            }
+
+            if (uiController != null)
+            {
+                uiController.OnBannerImageDisplayed -= OnBannerImageDisplayed;
             }
 
             if (clickthroughController != null)

@@ -253,7 +253,10 @@ namespace Calrora.Internal
             // The skip button replaces the countdown animation, both on the banner and in the web
             // view.
             animator.Stop();
-            targetBanner.ShowSkipButton();
+            if (targetBanner)
+            {
+                targetBanner.ShowSkipButton();
+            }
             if (currentlyDisplayedMediaType == MediaType.WebView)
             {
                 osPlugin.ShowWebViewSkipButton();
@@ -265,7 +268,10 @@ namespace Calrora.Internal
             // The mute button replaces the countdown animation, both on the banner and in the web
             // view.
             animator.Stop();
-            targetBanner.ShowMuteButton();
+            if (targetBanner)
+            {
+                targetBanner.ShowMuteButton();
+            }
             if (currentlyDisplayedMediaType == MediaType.WebView)
             {
                 osPlugin.ShowWebViewMuteButton();
@@ -396,8 +402,9 @@ namespace Calrora.Internal
                 return;
             }
 
-            // Backup banners do not open a clickthrough.
-            if (playbackController.AudioAd.CompanionBanner.BackupBanner)
+            // Backup banners, and a banner left from an earlier ad with none, do not open a
+            // clickthrough.
+            if (playbackController.AudioAd.CompanionBanner == null || playbackController.AudioAd.CompanionBanner.BackupBanner)
             {
                 return;   
             }
@@ -472,6 +479,10 @@ namespace Calrora.Internal
             }
             
             targetBanner.Show(playbackController.AudioAd.CompanionBanner.Texture, null);
+            // Detached first, so a repeated failure does not attach them twice.
+            targetBanner.OnSkipPressed -= OnSkipButtonPressed;
+            targetBanner.OnMutePressed -= OnMuteButtonPressed;
+            targetBanner.OnUnmutePressed -= OnUnmuteButtonPressed;
             targetBanner.OnSkipPressed += OnSkipButtonPressed;
             targetBanner.OnMutePressed += OnMuteButtonPressed;
             targetBanner.OnUnmutePressed += OnUnmuteButtonPressed;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Calrora.Internal;
 using Calrora.Internal.Utility;
 using UnityEngine;
 using Xunit;
@@ -77,6 +78,27 @@ namespace Calrora.Tests
             broken[0] = (byte)'J';
             Assert.Null(Decode(broken, out recorded));
             Assert.IsType<GifFormatDataInvalidException>(Assert.Single(recorded));
+        }
+
+        [Fact]
+        public void AGifHandedInWhileAnotherIsDecodingIsDropped()
+        {
+            var host = RuleTests.FreshEngine();
+            var recorded = new List<Exception>();
+            var handler = RuleTests.Recorder(recorded);
+            var gifs = new GifHandler(host, handler, new RuntimeThreadDispatcher(), new CoroutineUtility(handler));
+            var ready = 0;
+            gifs.OnGifReady += () => ready++;
+
+            gifs.InitiateGifProcessing(Animation);
+            RuleTests.RunUntil(() => gifs.CurrentGifPlaybackState == GifPlaybackState.InitialFrameDecoded);
+            gifs.InitiateGifProcessing(Gif(1, 4, Frame(disposal: 0, delay: 0, transparent: -1, left: 0, top: 0, width: 1, interlaced: false, 1, 3, 2, 0)));
+            RuleTests.RunUntil(() => ready > 0);
+            EngineHost.RunFor(0.5f);
+
+            Assert.Equal(1, ready);
+            Assert.Empty(recorded);
+            Assert.Equal(2, gifs.GetInitialFrame().width);
         }
 
         private static string Rgba(params Color32[] pixels) =>

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Calrora.Internal;
 using Calrora.Internal.Dtos;
 using Calrora.Internal.UI;
@@ -180,6 +182,133 @@ namespace Calrora.Tests
         }
 
         [Fact]
+        public void DeviceEventsAreHandledOnTheMainThreadAndAnInterruptionInTheBackgroundIsIgnored()
+        {
+            // A task run on the main thread may queue another, which runs in the same update.
+            var dispatcher = new RuntimeThreadDispatcher();
+            var ran = new List<string>();
+            dispatcher.ExecuteOnMainThread(() =>
+            {
+                ran.Add("first");
+                dispatcher.ExecuteOnMainThread(() => ran.Add("queued by the first"));
+            });
+            dispatcher.OnUpdate();
+            dispatcher.OnUpdate();
+            Assert.Equal(new[] { "first", "queued by the first" }, ran);
+
+            var pause = new PauseController();
+            var osPlugin = Fake.Of<IOsPlugin>(out var device);
+            var silent = false;
+            device.On(nameof(IOsPlugin.GetSystemAudioVolume), _ => 1f);
+            device.On(nameof(IOsPlugin.SilentModeIsActivated), _ => silent);
+            var player = Fake.Of<IPlaybackController>(out var playerFake);
+            var stops = 0;
+            playerFake.On(nameof(IPlaybackController.StopAd), _ => stops++);
+            playerFake.Set(nameof(IPlaybackController.AdHasBegunPlaying), true);
+            var controller = new OsPluginController(pause, player, osPlugin, new CalroraSettings(), Fake.Of<IApplicationUtility>(), dispatcher, null);
+            try
+            {
+                // Unplugging headphones in silent mode pauses the ad, once the main thread runs.
+                controller.AdUpdated(RuleTests.Ad(4001, 4001, volumeThreshold: 0.3f));
+                silent = true;
+                device.Event<Action>(nameof(IOsPlugin.OnHeadphonesStateChanged))();
+                Assert.False(pause.HasPauseReason(AdPauseReason.PhoneMuted));
+                dispatcher.OnUpdate();
+                Assert.True(pause.HasPauseReason(AdPauseReason.PhoneMuted));
+
+                // An audio interruption stops the ad, but not while the app is in the background.
+                controller.OnApplicationPause(true);
+                device.Event<Action>(nameof(IOsPlugin.OnAudioInterruptionBegan))();
+                dispatcher.OnUpdate();
+                Assert.Equal(0, stops);
+                controller.OnApplicationPause(false);
+                device.Event<Action>(nameof(IOsPlugin.OnAudioInterruptionBegan))();
+                dispatcher.OnUpdate();
+                Assert.Equal(1, stops);
+            }
+            finally
+            {
+                controller.AdUpdated(null);
+            }
+        }
+
+        [Fact]
+        public void ProgressCallbacksMayChangeTheirListAndAPlayingAdIsNotCanceled()
+        {
+            var host = RuleTests.FreshEngine();
+            var handler = Fake.Of<IExceptionHandler>();
+            var player = new PlaybackController(host, new EditorOsPlugin(), new PauseController(), new CalroraSettings(), Fake.Of<IGifHandler>(),
+                new SessionRepository(new PlayerPrefsUtility(new SemanticVersionManager())), new CoroutineUtility(handler), handler);
+            var results = new List<InternalAdPlaybackStatus>();
+            player.OnAdPlaybackCompleted += results.Add;
+            var fired = new List<string>();
+            Action half = null;
+            half = () =>
+            {
+                fired.Add("half");
+                player.UnregisterPlaybackCallback(half);
+                player.RegisterPlaybackCallback(() => fired.Add("three quarters"), 0.75f, false);
+            };
+            player.RegisterPlaybackCallback(half, 0.5f, false);
+
+            new CoroutineUtility(handler).StartSafeCoroutine(host, player.PlayAd(RuleTests.Ad(4001, 4001, durationMs: 1000), host.gameObject.AddComponent<AudioSource>()));
+            RuleTests.RunUntil(() => player.AdHasBegunPlaying);
+            player.CancelAd();
+            RuleTests.RunUntil(() => results.Count > 0);
+
+            Assert.Equal(InternalAdPlaybackStatus.Finished, results.Single());
+            Assert.Equal(new[] { "half", "three quarters" }, fired);
+        }
+
+        [Fact]
+        public void SkipAndMuteReachTheWebViewOfAnAdWhoseBannerSlotIsMissing()
+        {
+            var host = RuleTests.FreshEngine();
+            var osPlugin = Fake.Of<IOsPlugin>(out var device);
+            var shown = new List<string>();
+            device.On(nameof(IOsPlugin.ShowWebViewSkipButton), _ =>
+            {
+                shown.Add("skip");
+                return null;
+            });
+            device.On(nameof(IOsPlugin.ShowWebViewMuteButton), _ =>
+            {
+                shown.Add("mute");
+                return null;
+            });
+            var player = Fake.Of<IPlaybackController>(out var playerFake);
+            var pause = new PauseController();
+            new UIController(Fake.Of<IAdController>(), player, pause, Fake.Of<IClickthroughController>(), osPlugin, new UiElements(),
+                Fake.Of<IExceptionHandler>(), Fake.Of<IGifHandler>(), new SessionRepository(new PlayerPrefsUtility(new SemanticVersionManager())),
+                Fake.Of<IOsPluginController>(), new BannerAnimationService(osPlugin, host, pause));
+            var banner = Fake.Of<IInternalCompanionBanner>(out var bannerFake);
+            bannerFake.Set(nameof(IInternalCompanionBanner.MediaType), MediaType.WebView);
+            var ad = Fake.Of<IInternalAudioAd>(out var adFake);
+            adFake.Set(nameof(IInternalAudioAd.CompanionBanner), banner);
+
+            playerFake.Event<Action<IInternalAudioAd>>(nameof(IPlaybackController.OnAdPlaybackStarted))(ad);
+            playerFake.Event<Action>(nameof(IPlaybackController.OnSkipButtonAvailable))();
+            playerFake.Event<Action>(nameof(IPlaybackController.OnMuteButtonAvailable))();
+            Assert.Equal(new[] { "skip", "mute" }, shown);
+        }
+
+        [Fact]
+        public void TimerListenerReportsAboutEveryInterval()
+        {
+            var host = RuleTests.FreshEngine();
+            var reports = new List<float>();
+            var started = Time.realtimeSinceStartup;
+            var listener = new TimerListener(new Calrora.Internal.Utility.Timer(), 4, 30, host)
+            {
+                onUpdate = (left, fraction) => reports.Add(Time.realtimeSinceStartup - started)
+            };
+            listener.Start();
+            RuleTests.RunUntil(() => reports.Count == 1, 4.5f);
+            listener.Stop();
+            Assert.InRange(reports[0], 3.5f, 4.5f);
+        }
+
+        [Fact]
         public void UnmutePromptShowsOnlyForARewardedAdPausedForItsVolume()
         {
             var host = RuleTests.FreshEngine();
@@ -322,7 +451,7 @@ namespace Calrora.Tests
         /// <summary>
         /// A banner slot that only holds its countdown.
         /// </summary>
-        private class SlotBanner : Banner
+        internal class SlotBanner : Banner
         {
             public override void Show(Texture2D bannerTexture, string reportAdButtonString = null)
             {

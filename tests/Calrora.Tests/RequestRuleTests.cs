@@ -49,6 +49,19 @@ namespace Calrora.Tests
         }
 
         [Fact]
+        public void ABannerDownloadThatFailsWithNoBodyEndsWithTheBackupBannerAndIsReported()
+        {
+            using var backend = new Backend();
+            var ads = new Requests();
+
+            var banner = ads.Controller.GetBanner("image/png", new AdCompanionBannerDto { url = backend.Url + "/media/banner/1x1.png" },
+                BannerSize.MediumRectangle, true);
+            RuleTests.RunUntil(() => banner.IsCompleted);
+            Assert.True(banner.Result.BackupBanner);
+            Assert.IsType<BannerFailedDownloadException>(Assert.Single(ads.Recorded));
+        }
+
+        [Fact]
         public void CustomAttributesKeepTheirLimitsAndCanBeRemoved()
         {
             using var backend = new Backend();
@@ -133,6 +146,7 @@ namespace Calrora.Tests
                 factoryFake.On(nameof(IWebRequestFactory.CreateAdWebRequest), arguments => Answer == null
                     ? factory.CreateAdWebRequest((AdRequestDto)arguments[0], (string)arguments[1])
                     : Answered(Answer.Value));
+                factoryFake.On(nameof(IWebRequestFactory.CreateImageWebRequest), arguments => factory.CreateImageWebRequest((string)arguments[0]));
                 FrequencyCap = new FrequencyCapHandler(repository, Host);
                 Controller = new RequestController(answeringFactory, new ApplicationUtility(), new DeveloperUtility(prefs), Host, Settings,
                     handler, null, repository, coroutines, FrequencyCap, new ScreenUtility(), new TapCounterUtility(), prefs);

@@ -159,12 +159,14 @@ namespace Calrora.Tests
 
     /// <summary>
     /// A stand-in for any interface of the plug-in: a member answers from On, a property getter
-    /// gives what Set put there, and anything else gives its type's default.
+    /// gives what Set put there, an event keeps its handlers for Event, and anything else gives
+    /// its type's default.
     /// </summary>
     public class Fake : DispatchProxy
     {
         private readonly Dictionary<string, Func<object[], object>> answers = new Dictionary<string, Func<object[], object>>();
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        private readonly Dictionary<string, Delegate> events = new Dictionary<string, Delegate>();
 
         public static T Of<T>(out Fake fake) where T : class
         {
@@ -183,11 +185,24 @@ namespace Calrora.Tests
 
         public void Set(string property, object value) => properties[property] = value;
 
+        /// <summary>
+        /// The handlers attached to the event and not detached, or null.
+        /// </summary>
+        public T Event<T>(string name) where T : Delegate => (T)events.GetValueOrDefault(name);
+
         protected override object Invoke(MethodInfo method, object[] args)
         {
             if (answers.TryGetValue(method.Name, out var answer))
             {
                 return answer(args);
+            }
+
+            if (method.Name.StartsWith("add_") || method.Name.StartsWith("remove_"))
+            {
+                var name = method.Name.Substring(method.Name.IndexOf('_') + 1);
+                var handlers = events.GetValueOrDefault(name);
+                events[name] = method.Name.StartsWith("add_") ? Delegate.Combine(handlers, (Delegate)args[0]) : Delegate.Remove(handlers, (Delegate)args[0]);
+                return null;
             }
 
             if (method.Name.StartsWith("get_") && properties.GetValueOrDefault(method.Name.Substring(4)) is object value)

@@ -49,6 +49,12 @@ namespace Calrora.Tests
             Assert.Equal(2, fresh.GetCachedAdMaxRetries());
             Assert.Equal(new[] { "unit-a" }, fresh.GetAdUnitIdsWithCachedEnabled());
 
+            // A session whose values fail to apply (a header twice) leaves the previous one in force.
+            Assert.ThrowsAny<Exception>(() => fresh.UpdateConfiguration(CalroraJsonUtility.FromJson<SessionConfigurationDto>(
+                "{\"endpoints\":{\"error\":\"http://other/errors\"},\"headers\":[{\"key\":\"a\",\"value\":\"1\"},{\"key\":\"a\",\"value\":\"2\"}]}")));
+            Assert.Equal("http://live/errors", fresh.GetErrorUrl());
+            Assert.Equal(3, fresh.GetRequestTimeout());
+
             // A later launch reads what the session saved; the cache settings and the cached units
             // come from a live session only.
             var later = new SessionRepository(new PlayerPrefsUtility(new SemanticVersionManager()));

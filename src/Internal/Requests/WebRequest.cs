@@ -79,11 +79,11 @@ namespace Calrora.Internal.Requests
 
         public long GetBytesDownloaded()
         {
-            // Without a download handler nothing is buffered, so this reports 0; see
-            // CreateDownloadHandler.
+            // Without a download handler nothing is buffered, and a handler that received no byte
+            // holds no data, so both report 0; see CreateDownloadHandler.
             if (unityWebRequest.downloadHandler != null)
             {
-                return unityWebRequest.downloadHandler.data.Length;
+                return unityWebRequest.downloadHandler.data?.Length ?? 0;
             }
 
             return 0;

@@ -146,11 +146,12 @@ namespace Calrora.Internal.Utility
         {
             const string initializationMessage = "Calrora v10.2.2 initialized.";
             
-            // The same check gates both the initialization message and the test ads notice.
+            // The same check gates both the initialization message and the test ads notice, which
+            // needs the settings that LoggingMode looked up.
             if (LoggingMode.CanLog())
             {
                 Debug.Log(Prefix + initializationMessage);
-                if (CalroraSettings.Instance.ForceTestAds)
+                if (settings != null && settings.ForceTestAds)
                 {
                     Debug.Log(Prefix + "Force Test Ads is enabled, the server will only return test ads.");
                 }

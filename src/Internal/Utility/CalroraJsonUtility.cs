@@ -353,10 +353,11 @@ namespace Calrora.Internal.Utility
 
                         case '"':
                             stringBuilder.Append(c);
-                            // A quote preceded by a backslash inside a string is escaped, so for
-                            // example \" keeps inQuotes set.
-                            bool isEscaped = inQuotes && stringBuilder.Length > 1 &&
-                                            stringBuilder[stringBuilder.Length - 2] == '\\';
+                            // A quote preceded by an odd run of backslashes inside a string is
+                            // escaped, so for example \" keeps inQuotes set and \\" does not.
+                            int backslashes = 0;
+                            while (inQuotes && stringBuilder[stringBuilder.Length - 2 - backslashes] == '\\') backslashes++;
+                            bool isEscaped = backslashes % 2 == 1;
                             if (!isEscaped) inQuotes = !inQuotes;
                             break;
 

@@ -14,17 +14,18 @@ namespace Calrora.Internal.Utility
         public void OnUpdate()
         {
             // Tasks run while the lock is held, so a thread calling ExecuteOnMainThread blocks
-            // until the whole queue has run.
+            // until the whole queue has run. Each pass runs a copy of the queue, so a task that
+            // queues another on the main thread adds it to the next pass.
             lock (mainThreadTaskQueue)
             {
                 while (mainThreadTaskQueue.Count > 0)
                 {
-                    foreach (var task in mainThreadTaskQueue)
+                    var tasks = mainThreadTaskQueue.ToArray();
+                    mainThreadTaskQueue.Clear();
+                    foreach (var task in tasks)
                     {
                         task();
                     }
-
-                    mainThreadTaskQueue.Clear();
                 }
             }
         }

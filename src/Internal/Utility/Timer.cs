@@ -95,9 +95,8 @@ namespace Calrora.Internal.Utility
 
             if (isPaused)
             {
-                // While paused, returns the value cached by the last call made while running, not
-                // a fresh reading.
-                return elapsedTime;
+                // While paused, the time stands where the pause began.
+                return Mathf.Max(timeOfCountingPaused - timeOfCountingStarted - timeInPausedState, 0f);
             }
 
             elapsedTime = Time.realtimeSinceStartup - timeOfCountingStarted - timeInPausedState;

@@ -107,10 +107,10 @@ namespace Calrora.Internal.Utility
                     }
                 }
                 
-                // Waits slightly less than the interval, e.g. 5 gives about 4.17 s. WaitForSeconds
-                // uses scaled time, so this loop stalls when Time.timeScale is 0, even though
-                // Timer keeps counting.
-                yield return new WaitForSeconds(updateFrequency / 1.2f);
+                // Waits slightly less than the interval, e.g. 5 gives about 4.83 s, so the rounded
+                // gap reaches the interval on every tick. WaitForSeconds uses scaled time, so this
+                // loop stalls when Time.timeScale is 0, even though Timer keeps counting.
+                yield return new WaitForSeconds(updateFrequency - 1f / 6f);
             }
             
             Stop();
