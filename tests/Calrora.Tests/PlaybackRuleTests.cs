@@ -237,8 +237,9 @@ namespace Calrora.Tests
         {
             var host = RuleTests.FreshEngine();
             var handler = Fake.Of<IExceptionHandler>();
+            var coroutines = new CoroutineUtility(handler);
             var player = new PlaybackController(host, new EditorOsPlugin(), new PauseController(), new CalroraSettings(), Fake.Of<IGifHandler>(),
-                new SessionRepository(new PlayerPrefsUtility(new SemanticVersionManager())), new CoroutineUtility(handler), handler);
+                new SessionRepository(new PlayerPrefsUtility(new SemanticVersionManager())), coroutines, handler);
             var results = new List<InternalAdPlaybackStatus>();
             player.OnAdPlaybackCompleted += results.Add;
             var fired = new List<string>();
@@ -251,7 +252,7 @@ namespace Calrora.Tests
             };
             player.RegisterPlaybackCallback(half, 0.5f, false);
 
-            new CoroutineUtility(handler).StartSafeCoroutine(host, player.PlayAd(RuleTests.Ad(4001, 4001, durationMs: 1000), host.gameObject.AddComponent<AudioSource>()));
+            coroutines.StartSafeCoroutine(host, player.PlayAd(RuleTests.Ad(4001, 4001, durationMs: 1000), host.gameObject.AddComponent<AudioSource>()));
             RuleTests.RunUntil(() => player.AdHasBegunPlaying);
             player.CancelAd();
             RuleTests.RunUntil(() => results.Count > 0);
