@@ -21,7 +21,7 @@ namespace Calrora.Internal
         private IInternalAdSequence currentAudioAdCycle;
         private int currentAdIndex = 0;
         private AudioSource targetAudioSource;
-        private string cachedAdUnitId;
+        private string requestedAdUnitId;
         private readonly IFrequencyCapHandler frequencyCapHandler;
         private readonly IOsPluginController osPluginController;
         private readonly bool unmutePromptElementProvided;
@@ -93,7 +93,7 @@ namespace Calrora.Internal
                 AdRequestInProgress = true;
                 // Kept so that failure events can name the unit even when no sequence was
                 // retrieved.
-                cachedAdUnitId = adUnitId;
+                requestedAdUnitId = adUnitId;
                 this.adRetrievalService.GetAdSequence(adUnitId, moment);
             }
             catch (Exception e)
@@ -321,8 +321,8 @@ namespace Calrora.Internal
         {
             if (this.currentAudioAdCycle == null)
             {
-                var adCycle = new AdSequence(cachedAdUnitId);
-                cachedAdUnitId = "";
+                var adCycle = new AdSequence(requestedAdUnitId);
+                requestedAdUnitId = "";
                 return adCycle;
             }
 
