@@ -109,7 +109,7 @@ namespace Calrora.Internal
                 osPlugin,
                 sessionRepository.GetCoppaApplies());
             // An unknown COPPA state (null) counts as not applying.
-            var isCoopaApplies = regulatoryService.GetCoppaApplies() ?? false;
+            var isCoppaApplied = regulatoryService.GetCoppaApplies() ?? false;
             // The advertising id fetch is awaited before the request is built. GetDeviceIdUtility
             // reads AdvertisingIdUtility.HasConsent while the request is built.
             yield return coroutineUtility.StartSafeCoroutine(coroutineExecutor, AdvertisingIdUtility.FetchAdvertisingId(
@@ -118,14 +118,14 @@ namespace Calrora.Internal
                 calroraSettings.SendAdvertisingId,
                 calroraSettings.OnlySendContextualSignals, 
                 calroraSettings.SendIdfvOrAndroidIdAsAFallback, 
-                isCoopaApplies, 
+                isCoppaApplied, 
                 coroutineUtility, 
                 applicationUtility));
             
             // Location is sent only when COPPA does not apply and UseLocation is on.
             var adWebRequest = webRequestFactory.CreateAdWebRequest(new AdRequestDto(
                 osPlugin,
-                isCoopaApplies || !calroraSettings.UseLocation ? null : locationService,
+                isCoppaApplied || !calroraSettings.UseLocation ? null : locationService,
                 developerUtility,
                 GetDeviceIdUtility(), 
                 calroraSettings.ForceTestAds,
@@ -258,20 +258,20 @@ namespace Calrora.Internal
             var regulatoryService = new RegulatoryService(playerPrefsUtility,
                 osPlugin,
                 sessionRepository.GetCoppaApplies());
-            var isCoopaApplies = regulatoryService.GetCoppaApplies() ?? false;
+            var isCoppaApplied = regulatoryService.GetCoppaApplies() ?? false;
             yield return coroutineUtility.StartSafeCoroutine(coroutineExecutor, AdvertisingIdUtility.FetchAdvertisingId(
                 osPlugin, 
                 coroutineExecutor, 
                 calroraSettings.SendAdvertisingId,
                 calroraSettings.OnlySendContextualSignals, 
                 calroraSettings.SendIdfvOrAndroidIdAsAFallback, 
-                isCoopaApplies, 
+                isCoppaApplied, 
                 coroutineUtility, 
                 applicationUtility));
 
             
             var adWebRequest = webRequestFactory.CreateAdWebRequest(new AdRequestDto(osPlugin,
-                isCoopaApplies || !calroraSettings.UseLocation ? null : locationService, developerUtility,
+                isCoppaApplied || !calroraSettings.UseLocation ? null : locationService, developerUtility,
                 GetDeviceIdUtility(), 
                 calroraSettings.ForceTestAds, 
                 calroraSettings.SendConsentStrings, 
@@ -727,12 +727,11 @@ namespace Calrora.Internal
         private TrackingPreferences GetCurrentTrackingPreferences()
         {
             var trackingPreferencesUtility = new TrackingPreferencesUtility();
-            var result = trackingPreferencesUtility.GetTrackingPreferences(
+            return trackingPreferencesUtility.GetTrackingPreferences(
                 calroraSettings.OnlySendContextualSignals, 
                 calroraSettings.SendAdvertisingId, 
                 calroraSettings.SendIdfvOrAndroidIdAsAFallback, 
                 calroraSettings.DoNotSendAnyDeviceIdsForNonConsentedUsers);
-            return result;
         }
 
         /// <summary>
