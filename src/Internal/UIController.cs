@@ -217,11 +217,11 @@ namespace Calrora.Internal
 
                     // Whole seconds left after the ad ends. For example, countdown 30000 ms and
                     // duration 20.5 s give 30 - 20 = 10.
-                    var progressBarTimeToLive =
+                    var countdownMinimum =
                         (int)(adData.Features.CountdownInitialValue / 1000) - (int)adData.Duration;
 
                     // Milliseconds. For example, 30000 - 20500 = 9500.
-                    var progressBarData =
+                    var progressBarMinimum =
                         adData.Features.ProgressBarInitialValue - (long)(adData.Duration * 1000);
 
                     // A failed animation is recorded, but the banner stays shown.
@@ -232,9 +232,9 @@ namespace Calrora.Internal
                             currentlyDisplayedMediaType,
                             adData.Features.ProgressBarDuration,
                             adData.Features.ProgressBarInitialValue,
-                            progressBarData,
+                            progressBarMinimum,
                             (int)(adData.Features.CountdownInitialValue / 1000),
-                            progressBarTimeToLive
+                            countdownMinimum
                         );
                     }
                     catch (Exception e)
@@ -456,7 +456,7 @@ namespace Calrora.Internal
             var thresholdPercentage = playbackController.AudioAd.Features.PlaybackVolumeThreshold;
             var raiseToValue = Math.Max(thresholdPercentage, MinimumVolumeLevelToRaiseTo);
 
-            if (raiseToValue <= (0.1f + 0.000001f))
+            if (raiseToValue <= (MinimumVolumeLevelToRaiseTo + 0.000001f))
             {
                 osPlugin.SetSystemVolume(MinimumVolumeLevelToRaiseTo);
             }
@@ -524,8 +524,8 @@ namespace Calrora.Internal
                 scaleFactor = Screen.width / Mathf.Max(canvasScalerReference.referenceResolution.x, 1f);
             }
 
-            float coordinateBottomLeftX = Mathf.Max(targetArea[0].x, 1f);
-            float coordinateBottomLeftY = Mathf.Max(Screen.height - targetArea[2].y, 1f);
+            float coordinateTopLeftX = Mathf.Max(targetArea[0].x, 1f);
+            float coordinateTopLeftY = Mathf.Max(Screen.height - targetArea[2].y, 1f);
             float bannerWidth = Mathf.Max(targetArea[2].x - targetArea[0].x, 1f);
             float bannerHeight = Mathf.Max(targetArea[2].y - targetArea[0].y, 1f);
             float referenceResolutionX = canvasScalerReference != null 
@@ -537,8 +537,8 @@ namespace Calrora.Internal
 
             return new WebViewCoordinates
             {
-                positionX = coordinateBottomLeftX,
-                positionY = coordinateBottomLeftY,
+                positionX = coordinateTopLeftX,
+                positionY = coordinateTopLeftY,
                 width = bannerWidth,
                 height = bannerHeight,
                 referenceResolutionWidth = referenceResolutionX,
