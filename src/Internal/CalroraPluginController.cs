@@ -2,7 +2,6 @@ using System;
 using Calrora.Internal.Utility;
 using UnityEngine;
 using Calrora.Internal.Interfaces;
-using AppUtility = Calrora.Internal.Utility.ApplicationUtility;
 
 namespace Calrora.Internal
 {
@@ -137,7 +136,7 @@ namespace Calrora.Internal
             IWebRequestFactory webRequestFactory = new WebRequestFactory(SessionRepository);
             developerUtility = new DeveloperUtility(PlayerPrefsUtility);
             runtimeThreadDispatcher = new RuntimeThreadDispatcher();
-            IApplicationUtility applicationUtility = new AppUtility();
+            IApplicationUtility applicationUtility = new ApplicationUtility();
             adStorageService = new AdStorageService();
             gifHandler = new GifHandler(coroutineExecutor, exceptionHandler, runtimeThreadDispatcher, coroutineUtility);
             pauseController = new PauseController();

@@ -48,7 +48,7 @@ namespace Calrora.Internal
             }
             RequestTimeout = configurationDto.request_timeout;
             // A missing cap, or a duration of zero or less, gives null.
-            FrequencyCapSettings = configurationDto.frequency_cap != null && configurationDto.frequency_cap.duration > 0 ? new Plugins.Calrora.Scripts.Game.Internal.Objects.FrequencyCapSettings(configurationDto.frequency_cap) : null;
+            FrequencyCapSettings = configurationDto.frequency_cap != null && configurationDto.frequency_cap.duration > 0 ? new FrequencyCapSettings(configurationDto.frequency_cap) : null;
             if (configurationDto.labels != null)
             {
                 UiLabels = new UiLabels(configurationDto.labels);
