@@ -74,9 +74,8 @@ namespace Calrora.Internal
 
             // Only absolute http or https URLs pass. Relative paths and other schemes such as
             // mailto fall through to the exception below.
-            bool isValidUrl = Uri.TryCreate(clickthroughUrl, UriKind.Absolute, out Uri result)
-                && (Uri.TryCreate(clickthroughUrl, UriKind.Absolute, out Uri uri) && 
-                    (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps));
+            bool isValidUrl = Uri.TryCreate(clickthroughUrl, UriKind.Absolute, out Uri uri)
+                && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
 
             if (isValidUrl)
             {

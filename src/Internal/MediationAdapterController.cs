@@ -63,8 +63,7 @@ namespace Calrora.Internal
 
             // Unscaled time keeps the limit independent of Time.timeScale. For example, a request
             // at 100.0 s makes an ad still playing at 132.5 s get skipped (32.5 > 32).
-            var currentTime = UnityEngine.Time.unscaledTime;
-            var timeDiff = currentTime - adRequestTime;
+            var timeDiff = UnityEngine.Time.unscaledTime - adRequestTime;
 
             if (playbackController.AdHasBegunPlaying && timeDiff > MediationRefreshTimeWithTolerance)
             {
@@ -154,9 +153,7 @@ namespace Calrora.Internal
 
             // The delegate reports whether a request was created. Only success opens the recording
             // window and starts the skip timer.
-            var result = onAdRequestedByMediationAdapter();
-
-            if (result)
+            if (onAdRequestedByMediationAdapter())
             {
                 recordEvents = true;
                 adRequestTime = UnityEngine.Time.unscaledTime;

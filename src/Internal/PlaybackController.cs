@@ -369,7 +369,7 @@ namespace Calrora.Internal
             }
 
             // Removes every registration of this callback, at any progress value.
-            adProgressCallbacks.RemoveAll((AdProgressCallback adProgressCallback) => adProgressCallback.HasCallback(callback));
+            adProgressCallbacks.RemoveAll(adProgressCallback => adProgressCallback.HasCallback(callback));
         }
 
         private void OnGifMediaTypeReady()
