@@ -19,7 +19,7 @@ namespace Calrora.Internal.Requests
         /// </summary>
         internal AdWebRequest(ISessionRepository repository, AdRequestDto adRequestDto, string apiKey)
             : base(AdvertisingIdUtility.HasConsent ? repository.GetTrackingServerUrl() : repository.GetNonTrackingServerUrl(),
-                   Post,
+                   PostMethodProtocol,
                    repository.GetRequestTimeout())
         {
             if (!String.IsNullOrEmpty(repository.GetUserAgent()))

@@ -14,7 +14,7 @@ namespace Calrora.Internal.Requests
         /// request. CreateDownloadHandler is not called here.
         /// </summary>
         internal ErrorWebRequest(ISessionRepository repository, string apiKey, ErrorRequestDto errorDto) 
-            : base(repository.GetErrorUrl(), Post, repository.GetRequestTimeout())
+            : base(repository.GetErrorUrl(), PostMethodProtocol, repository.GetRequestTimeout())
         {
             if (!string.IsNullOrEmpty(repository.GetUserAgent()))
             {

@@ -9,7 +9,7 @@ namespace Calrora.Internal.Requests
         /// A plain GET to the given event URL. No API key or session headers are sent.
         /// </summary>
         internal EventWebRequest(ISessionRepository repository, string eventUrl, string apiKey) 
-            : base(eventUrl, Get, repository.GetRequestTimeout())
+            : base(eventUrl, GetMethodProtocol, repository.GetRequestTimeout())
         {
             if (!string.IsNullOrEmpty(repository.GetUserAgent()))
             {

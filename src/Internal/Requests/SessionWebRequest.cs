@@ -17,7 +17,7 @@ namespace Calrora.Internal.Requests
         /// added, unlike the ad and error requests.
         /// </summary>
         internal SessionWebRequest(ISessionRepository repository, SessionRequestDto sessionRequestDto, string apiKey) 
-            : base(SessionUrl, Post, repository.GetRequestTimeout())
+            : base(SessionUrl, PostMethodProtocol, repository.GetRequestTimeout())
         {
             if (!string.IsNullOrEmpty(repository.GetUserAgent()))
             {

@@ -19,8 +19,6 @@ namespace Calrora.Internal.Requests
         
         protected const string PostMethodProtocol = "POST";
         protected const string GetMethodProtocol = "GET";
-        protected const string Post = PostMethodProtocol;
-        protected const string Get = GetMethodProtocol;
         protected const string ContentTypeHeader = "Content-Type";
         protected const string ContentTypeJson = "application/json";
 
