@@ -10,9 +10,9 @@ namespace Calrora.Internal.Dtos
     {
         public string id;
 
-        public ErrorAdRequest(string adId)
+        public ErrorAdRequest(string adRequestId)
         {
-            id = adId;
+            id = adRequestId;
         }
     }
 }
