@@ -8,7 +8,7 @@ namespace Calrora.Internal.Requests
     /// </summary>
     internal class ImageWebRequest : WebRequest, IImageWebRequest
     {
-        public static Texture2D imageRequestDtoOverride;
+        public static Texture2D imageResponseOverride;
         
         internal ImageWebRequest(ISessionRepository repository, string url) : base(repository.GetRequestTimeout())
         {
