@@ -30,7 +30,7 @@ namespace Calrora.Internal.UI
         /// Makes the initial layout apply once per show cycle. Hide clears it, so the next Show
         /// resets the buttons and the countdown.
         /// </summary>
-        private bool setGameObjectsState;
+        private bool isGameObjectsStateSet;
 
         internal RawImage BannerImage => bannerImage;
         internal Image InfoButtonImage => showReportAdButton.image;
@@ -52,7 +52,7 @@ namespace Calrora.Internal.UI
             // countdown is inherited from Banner.
             AMDebug.Assert(countdown, "CalroraBanner.countdown reference is null.");
 
-            setGameObjectsState = false;
+            isGameObjectsStateSet = false;
 
             // These four listeners are added without null checks, so these buttons must be
             // assigned on the component.
@@ -99,7 +99,7 @@ namespace Calrora.Internal.UI
 
         public sealed override void Hide()
         {
-            setGameObjectsState = false;
+            isGameObjectsStateSet = false;
             gameObject.SetActive(false);
         }
 
@@ -254,7 +254,7 @@ namespace Calrora.Internal.UI
             {
                 Debug.LogError("CalroraBanner: showReportAdButton is null.");
             }
-            else if (!setGameObjectsState)
+            else if (!isGameObjectsStateSet)
             {
                 if (countdown)
                 {
@@ -277,7 +277,7 @@ namespace Calrora.Internal.UI
                     reportAdButton.gameObject.SetActive(false);
                 }
 
-                setGameObjectsState = true;
+                isGameObjectsStateSet = true;
             }
         }    
 
