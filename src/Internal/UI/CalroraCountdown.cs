@@ -51,8 +51,7 @@ namespace Calrora.Internal.UI
             }
 
             // Mathf.RoundToInt rounds halves to even: 2.5 shows "2" and 3.5 shows "4".
-            var solidTimeRemaining = Mathf.RoundToInt(timeRemaining);
-            countdownText.text = solidTimeRemaining.ToString("0");
+            countdownText.text = Mathf.RoundToInt(timeRemaining).ToString("0");
 
             fillImage.fillAmount = percentageRemaining;
         }
