@@ -75,9 +75,8 @@ namespace Calrora.Internal.Dtos
         [CanBeNull]
         private static string GetOrientation(IScreenUtility screenUtility)
         {
-            var orientation = screenUtility.Orientation;
             // Unknown, AutoRotation and any other value give null, leaving orientation unset.
-            switch (orientation)
+            switch (screenUtility.Orientation)
             {
                 case ScreenOrientation.Portrait:
                 case ScreenOrientation.PortraitUpsideDown:
