@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Calrora.Internal.Dtos;
-using Calrora.Internal.Dtos.Response;
 using Calrora.Internal.Utility;
 
 namespace Calrora.Internal

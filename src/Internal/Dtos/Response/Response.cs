@@ -1,3 +1,0 @@
-namespace Calrora.Internal.Dtos.Response
-{
-}
