@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Calrora.Internal.Dtos;
 using Calrora.Internal.Interfaces;
-using Calrora.Internal.Utility;
 using UnityEngine;
 
 namespace Calrora.Internal.Utility
@@ -20,7 +19,7 @@ namespace Calrora.Internal.Utility
             this.requestController = requestController;
         }
 
-        public async Task<IInternalAudioAd> GetInternalAudioAd(AdUnitDto adUnitDo, AdDto adDto, bool cached)
+        public async Task<IInternalAudioAd> GetInternalAudioAd(AdUnitDto adUnitDto, AdDto adDto, bool cached)
         {
             try
             {
@@ -36,10 +35,9 @@ namespace Calrora.Internal.Utility
 
                 var companionBanner = await requestController.GetBanner(adDto.creative.companion_banner.mime_type,
                     adDto.creative.companion_banner,
-                    adUnitDo.BannerSize, !cached);
+                    adUnitDto.BannerSize, !cached);
                 
-                var audioAd = new AudioAd(adDto, adUnitDo.AdFormat, audioClip, companionBanner, adUnitDo.id, cached);
-                return audioAd;
+                return new AudioAd(adDto, adUnitDto.AdFormat, audioClip, companionBanner, adUnitDto.id, cached);
             }
             catch (Exception e)
             {

@@ -5,6 +5,6 @@ namespace Calrora.Internal.Utility
 {
     public interface IAdCreationUtility
     {
-        Task<IInternalAudioAd> GetInternalAudioAd(AdUnitDto adUnitDo, AdDto adDto, bool cached);
+        Task<IInternalAudioAd> GetInternalAudioAd(AdUnitDto adUnitDto, AdDto adDto, bool cached);
     }
 }
