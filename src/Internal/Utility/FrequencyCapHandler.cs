@@ -64,10 +64,10 @@ namespace Calrora.Internal.Utility
         /// This polls once per frame, so the reset happens on the first frame at or after the
         /// duration.
         /// </summary>
-        private IEnumerator TimerLoop(double durationInSecounds) {
+        private IEnumerator TimerLoop(double durationInSeconds) {
             timer.Start();
             
-            float targetDurationSeconds = (float)durationInSecounds;
+            float targetDurationSeconds = (float)durationInSeconds;
             
             // Wait until the target time elapses
             while (timer.GetElapsedTime() < targetDurationSeconds)
