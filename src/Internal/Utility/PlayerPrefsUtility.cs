@@ -100,8 +100,8 @@ namespace Calrora.Internal.Utility
         }
 
         public Dictionary<string, string> GetHeaders() {
-            var dictionaryFromJson = ReadStringValue(KeyHeaders);
-            return string.IsNullOrEmpty(dictionaryFromJson) ? null : CalroraJsonUtility.GetDictionaryFromJson(dictionaryFromJson);
+            var headersJson = ReadStringValue(KeyHeaders);
+            return string.IsNullOrEmpty(headersJson) ? null : CalroraJsonUtility.GetDictionaryFromJson(headersJson);
         }
 
         // PlayerPrefs use preload repository values method
@@ -211,7 +211,7 @@ namespace Calrora.Internal.Utility
         private void ClearObsoletePrefsIfNeeded()
         {
             var currentSdkVersion = ReadStringValue(CalroraSDKVersionKey);
-            const string newVersion = "10.2.2";
+            const string newVersion = Constants.Sdk.Version;
             
             // Clears only when the major or minor part differs. The version key is written
             // afterwards, so the clear runs once per such change.
