@@ -54,7 +54,7 @@ namespace Calrora.Internal.Utility
                 {
                     if (exceptionHandler != null)
                     {
-                        exceptionHandler?.RecordException(exception);
+                        exceptionHandler.RecordException(exception);
                     }
                     else
                     {
