@@ -76,7 +76,7 @@ namespace Calrora.Internal.Utility
                     // Null only when both the game setting and the stored value are unknown.
                     // Example: setting null with stored 0 gives false; setting null with nothing
                     // stored gives null.
-                    return this.gameIsTargetedAtUnder13s == null && fromPlayerPrefs == null ? (bool?)null : false;
+                    return this.gameIsTargetedAtUnder13s == null && fromPlayerPrefs == null ? null : false;
                 }
             }
         }
