@@ -17,7 +17,6 @@ namespace Calrora.Internal.Utility
         private bool isPaused;
         private float timeInPausedState;
         private float timeOfCountingPaused;
-        private float elapsedTime;
 
         /// <inheritdoc/>
         public bool IsPaused => isPaused;
@@ -99,9 +98,7 @@ namespace Calrora.Internal.Utility
                 return Mathf.Max(timeOfCountingPaused - timeOfCountingStarted - timeInPausedState, 0f);
             }
 
-            elapsedTime = Time.realtimeSinceStartup - timeOfCountingStarted - timeInPausedState;
-
-            return Mathf.Max(elapsedTime, 0f);
+            return Mathf.Max(Time.realtimeSinceStartup - timeOfCountingStarted - timeInPausedState, 0f);
         }
     }
 }
