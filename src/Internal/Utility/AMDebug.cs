@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Calrora.Internal;
 using UnityEngine;
 
 namespace Calrora.Internal.Utility

@@ -5,8 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using System.Globalization;
-using Calrora.Internal;
-using Calrora.Internal.Utility;
 
 namespace Calrora.Internal.Utility
 {

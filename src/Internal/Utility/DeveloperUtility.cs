@@ -1,7 +1,6 @@
 using System;
 using Calrora.Internal.Dtos;
 using Calrora.Internal.Interfaces;
-using Calrora.Internal.Utility;
 
 namespace Calrora.Internal.Utility
 {
