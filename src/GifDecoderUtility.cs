@@ -344,8 +344,7 @@ namespace Calrora
                         SetTexturePixelRow(decodedTextureDataContainer, y, gifImageBlock, decodedData, ref dataIndex, colorTable, backgroundColor, transparentIndex, filledTexture);
                     }
 
-                    float delaySeconds = GetDelaySeconds(graphicsControlExtension);
-                    decodedTextureDataContainer.delay = delaySeconds;
+                    decodedTextureDataContainer.delay = GetDelaySeconds(graphicsControlExtension);
                     decodedTextureData.Add(decodedTextureDataContainer);
                 }
                 finally
@@ -530,11 +529,10 @@ namespace Calrora
         private void SetTexturePixelRow(DecodedGifTextureData decodedTextureDataContainer, int y, GifImageBlock imageBlock, byte[] decodedData, ref int dataIndex, List<byte[]> colorTable, Color32 backgroundColor, int transparentIndex, bool filledTexture)
         {
             // Converts the texture row back into a GIF row counted from the top.
-            int y3 = decodedTextureDataContainer.height - 1 - y;
+            int gifY = decodedTextureDataContainer.height - 1 - y;
             for (int x = 0; x < decodedTextureDataContainer.width; x++)
             {
-                int x3 = x;
-                if (!(y3 >= imageBlock.imageTopPosition && y3 < imageBlock.imageTopPosition + imageBlock.imageHeight && x3 >= imageBlock.imageLeftPosition && x3 < imageBlock.imageLeftPosition + imageBlock.imageWidth))
+                if (!(gifY >= imageBlock.imageTopPosition && gifY < imageBlock.imageTopPosition + imageBlock.imageHeight && x >= imageBlock.imageLeftPosition && x < imageBlock.imageLeftPosition + imageBlock.imageWidth))
                 {
                     if (!filledTexture)
                     {
@@ -584,7 +582,7 @@ namespace Calrora
                     continue;
                 }
 
-                byte[] colorData = colorTable[(int) colorIndex];
+                byte[] colorData = colorTable[colorIndex];
                 // On a filled canvas, transparent pixels are skipped so the canvas underneath
                 // shows through. On an unfilled canvas they are written with alpha 0.
                 byte alpha = transparentIndex >= 0 && transparentIndex == colorIndex ? (byte) 0 : (byte) 255;
@@ -607,8 +605,7 @@ namespace Calrora
             int finishCode;
             InitDictionary(dic, lzwMinimumCodeSize, out lzwCodeSize, out clearCode, out finishCode);
 
-            byte[] compressedDataArr = compressedData.ToArray();
-            BitArray codeData = new BitArray(compressedDataArr);
+            BitArray codeData = new BitArray(compressedData.ToArray());
 
             byte[] decodedData = new byte[needDataSize];
             int decodedDataSize = 0;
@@ -774,8 +771,7 @@ namespace Calrora
                             // Peeks at the next code without advancing. Unless that code is itself
                             // a clear code, which resets on its own, the dictionary is reset
                             // before the code is read.
-                            int num = codeData.GetNumeral(bitDataIndex, lzwCodeSize);
-                            if (num != clearCode)
+                            if (codeData.GetNumeral(bitDataIndex, lzwCodeSize) != clearCode)
                             {
                                 doInit = true;
                             }
@@ -793,7 +789,7 @@ namespace Calrora
             // Example: a minimum size of 2 gives clear code 4, end code 5, six initial entries and
             // 3-bit codes. The two special codes also get entries, so dic.Count starts at the next
             // free code.
-            int num = (int) Math.Pow(2, (double) lzwMinimumCodeSize);
+            int num = (int) Math.Pow(2, lzwMinimumCodeSize);
             clearCode = num;
             finishCode = clearCode + 1;
             dic.Clear();
@@ -810,7 +806,7 @@ namespace Calrora
         /// every 4th from 2, then the remaining odd rows. Each pass fills its rows in order, and
         /// index carries on from where the previous pass stopped.
         /// </summary>
-        private byte[] SortInterlaceGifData(byte[] decodedData, int xNum)
+        private byte[] SortInterlaceGifData(byte[] decodedData, int rowWidth)
         {
             int rows = 0;
             int index = 0;
@@ -824,7 +820,7 @@ namespace Calrora
                     index++;
                 }
 
-                if ((i + 1) % xNum == 0)
+                if ((i + 1) % rowWidth == 0)
                 {
                     rows++;
                 }
@@ -839,7 +835,7 @@ namespace Calrora
                     index++;
                 }
 
-                if ((i + 1) % xNum == 0)
+                if ((i + 1) % rowWidth == 0)
                 {
                     rows++;
                 }
@@ -854,7 +850,7 @@ namespace Calrora
                     index++;
                 }
 
-                if ((i + 1) % xNum == 0)
+                if ((i + 1) % rowWidth == 0)
                 {
                     rows++;
                 }
@@ -869,7 +865,7 @@ namespace Calrora
                     index++;
                 }
 
-                if ((i + 1) % xNum == 0)
+                if ((i + 1) % rowWidth == 0)
                 {
                     rows++;
                 }
@@ -896,8 +892,7 @@ namespace Calrora
                 }
                 else
                 {
-                    bool flag = array.Get(startIndex + i);
-                    numArray[i] = flag;
+                    numArray[i] = array.Get(startIndex + i);
                 }
             }
 
