@@ -475,10 +475,10 @@ namespace Calrora
             ushort prevDisMethod = imageIndex > 0 ? disposalMethodList[imageIndex - 1] : (ushort)GifGraphicsControlExtension.DisposalMethod.RestoreToBg;
             switch (prevDisMethod)
             {
-                case (ushort)GifGraphicsControlExtension.DisposalMethod.NotDispose:
+                case (ushort)GifGraphicsControlExtension.DisposalMethod.Unspecified:
                     //do nothing
                     break; 
-                case (ushort)GifGraphicsControlExtension.DisposalMethod.NotDisposeDupe:
+                case (ushort)GifGraphicsControlExtension.DisposalMethod.DoNotDispose:
                     prevIndex = imageIndex - 1;
                     break;
                 case (ushort)GifGraphicsControlExtension.DisposalMethod.RestoreToBg:
@@ -495,7 +495,7 @@ namespace Calrora
                     // there is none, the canvas stays unfilled.
                     for (int i = imageIndex - 1; i >= 0; i--)
                     {
-                        if (disposalMethodList[i] == (ushort)GifGraphicsControlExtension.DisposalMethod.NotDispose || disposalMethodList[i] == (ushort)GifGraphicsControlExtension.DisposalMethod.NotDisposeDupe)
+                        if (disposalMethodList[i] == (ushort)GifGraphicsControlExtension.DisposalMethod.Unspecified || disposalMethodList[i] == (ushort)GifGraphicsControlExtension.DisposalMethod.DoNotDispose)
                         {
                             prevIndex = i;
                             break;

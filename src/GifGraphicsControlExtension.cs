@@ -19,8 +19,8 @@ namespace Calrora
         /// </summary>
         public enum DisposalMethod : ushort
         {
-            NotDispose,
-            NotDisposeDupe,
+            Unspecified,
+            DoNotDispose,
             RestoreToBg,
             RestorePrev
         }
