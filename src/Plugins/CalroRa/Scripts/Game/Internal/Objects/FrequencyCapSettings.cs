@@ -20,9 +20,8 @@ namespace Plugins.Calrora.Scripts.Game.Internal.Objects
 
         internal FrequencyCapSettings(FrequencyCapSettingDto frequencyCapSettingDto)
         {
-            // The duration arrives in milliseconds. The float cast keeps fractions, e.g. 1500
-            // gives 1.5 seconds.
-            durationInSeconds = (float)frequencyCapSettingDto.duration / 1000;
+            // The duration arrives in milliseconds, e.g. 1500 gives 1.5 seconds.
+            durationInSeconds = frequencyCapSettingDto.duration / 1000;
         }
     }
 }
